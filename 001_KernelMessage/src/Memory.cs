@@ -70,6 +70,39 @@ namespace Kernel.Message
     }
 
     /// <summary>
+    /// True when the first count bytes of both arrays are equal.
+    /// </summary>
+    public unsafe static bool Compare(byte[] src, byte[] dst, int count)
+    {
+      if (count < 0 || src.Length < count || dst.Length < count)
+        throw new ArgumentException();
+
+      fixed(byte* pinnedSrc = src, pinnedDst = dst)
+      {
+        byte* ps = pinnedSrc;
+        byte* pd = pinnedDst;
+
+        for (int n = count >> 2; n != 0; n--)
+        {
+          if (*(int*)pd != *(int *)ps)
+            return false;
+          pd += 4;
+          ps += 4;
+        }
+
+        count &= 3;
+        for (; count != 0; count--)
+        {
+          if (*(byte*)pd != *(byte *)ps)
+            return false;
+          pd += 1;
+          ps += 1;
+        }
+      }
+      return true;
+    }
+
+    /// <summary>
     /// Clears the bytes from begin up to end, not including end; begin may equal end, which clears
     /// nothing.
     /// </summary>

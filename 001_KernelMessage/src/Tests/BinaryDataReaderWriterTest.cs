@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections;
 using NUnit.Framework;
 using Kernel.Message;
-using Kernel.Utilities;
 
 namespace Kernel.Message.Tests
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Runtime.Serialization.Formatters.Binary;
 
-using Kernel.Utilities;
 using NUnit.Framework;
 
 namespace Kernel.Message.Tests

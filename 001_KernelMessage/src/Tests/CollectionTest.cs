@@ -5,7 +5,6 @@ using System.Xml;
 using System.Runtime.Serialization.Formatters.Binary;
 using NUnit.Framework;
 
-using Kernel.Utilities;
 
 namespace Kernel.Message.Tests
 {

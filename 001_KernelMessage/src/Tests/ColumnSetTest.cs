@@ -1,7 +1,6 @@
 using System;
 using NUnit.Framework;
 
-using Kernel.Utilities;
 
 namespace Kernel.Message.Tests
 {

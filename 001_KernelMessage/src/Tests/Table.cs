@@ -76,7 +76,6 @@ namespace Kernel.Message.Tests
 		}
 
 
-		[ExpectedException(typeof(MessageException))]
 		public void DataTypeTest()
 		{
 			ColumnSet columns = new ColumnSet();
