@@ -29,8 +29,7 @@ namespace Kernel.Message
     /// </summary>
     public override void Serialize(Stream stream)
     {
-      _data = new byte[Header.HeaderSize];
-      stream.Read(_data, 0, _data.Length);
+      stream.Write(_data,0,_data.Length);
     }
 
     public override void SerializeToXml(System.Xml.XmlTextWriter writer)
@@ -45,7 +44,7 @@ namespace Kernel.Message
 
     public override void Unserialize(Stream stream)
     {
-      stream.Write(_data,0,_data.Length);
+      _data = new BinaryReader(stream).ReadBytes(Header.TagSize);
     }
 
     public override FrameBase Copy()
