@@ -1012,7 +1012,7 @@ namespace Kernel.Message
 			if (sourceRow.Columns.Count <= 0)
 				throw new ArgumentException("There must be at least one column in the DataLine.");
 			
-			ColumnSet outputCs = (ColumnSet)sourceRow.Clone();
+			ColumnSet outputCs = (ColumnSet)sourceRow.Columns.Clone();
 			outputCs.Add(source.Columns);
 			
 			Table newTable = new Table();
@@ -1024,7 +1024,7 @@ namespace Kernel.Message
 				object[] oDataline = newDl.ToArray();
 				sourceRow.ToArray().CopyTo(oDataline, 0);
 				if (sourceRow.Count >= 1)
-					dataLine.ToArray().CopyTo(oDataline, sourceRow.Count - 1);
+					dataLine.ToArray().CopyTo(oDataline, sourceRow.Count);
 				
 				newTable.Add(newDl);
 			}

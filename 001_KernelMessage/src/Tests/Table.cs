@@ -196,6 +196,31 @@ namespace Kernel.Message.Tests
 		}
 
 
+		/// <summary>
+		/// Join puts the row's columns and values before each table row's own.
+		/// </summary>
+		[Test]
+		public void JoinTest()
+		{
+			ColumnSet rowColumns = new ColumnSet();
+			rowColumns.Add("Batch", typeof(int));
+			DataLine batch = new DataLine();
+			batch.Columns = rowColumns;
+			batch["Batch"] = 7;
+			Table data = TestHelper.CreateRandomTable(3);
+
+			Table result = data.Join(batch);
+
+			Assert.AreEqual("Batch", result.Columns[0].Name);
+			Assert.AreEqual(data.Columns.Count + 1, result.Columns.Count);
+			for(int i=0; i<data.Count; i++)
+			{
+				Assert.AreEqual(7, result[i]["Batch"]);
+				foreach(Column column in data.Columns)
+					Assert.AreEqual(data[i][column.Name], result[i][column.Name]);
+			}
+		}
+
 		[Test]
 		public void FilterTest()
 		{
