@@ -139,7 +139,7 @@ namespace Kernel.Message
 						modification["Path"] = adjustPath(currentPath);
 						modifications.Add(modification);
 					}
-					modification[targetVersion] = composite[key].ToString();
+					modification[targetVersion] = Convert.ToString(composite[key]);
 				}
 			}
 			else if(structure is Table)
@@ -172,7 +172,7 @@ namespace Kernel.Message
 								modification["Path"] = adjustPath(newPath);
 								modifications.Add(modification);
 							}
-							modification[targetVersion] = dataLine[column.Name].ToString();
+							modification[targetVersion] = Convert.ToString(dataLine[column.Name]);
 						}
 					}
 				}

@@ -257,8 +257,8 @@ namespace Kernel.Message
                                 // dates.
                                 foreach(DataLine dl in isTable)
                                 {
-                                    if(dl[columnQueryLeft].ToString() == valueQueryLeft
-                                        && dl[columnQueryRight].ToString() == valueQueryRight)
+                                    if(Convert.ToString(dl[columnQueryLeft]) == valueQueryLeft
+                                        && Convert.ToString(dl[columnQueryRight]) == valueQueryRight)
                                     {
                                         return dl;
                                     }
@@ -281,7 +281,7 @@ namespace Kernel.Message
                         {
                             foreach(DataLine dl in isTable)
                             {
-                                if(dl[column].ToString() == value)
+                                if(Convert.ToString(dl[column]) == value)
                                 {
                                     return dl;
                                 }
@@ -549,8 +549,8 @@ namespace Kernel.Message
                             {
                                 foreach(DataLine dl in isTable)
                                 {
-                                    if(dl[columnQueryLeft].ToString() == valueQueryLeft
-                                        && dl[columnQueryRight].ToString() == valueQueryRight)
+                                    if(Convert.ToString(dl[columnQueryLeft]) == valueQueryLeft
+                                        && Convert.ToString(dl[columnQueryRight]) == valueQueryRight)
                                     {
                                         retValue = dl;
                                         return true;
@@ -574,7 +574,7 @@ namespace Kernel.Message
                         {
                             foreach(DataLine dl in isTable)
                             {
-                                if(dl[column].ToString() == value)
+                                if(Convert.ToString(dl[column]) == value)
                                 {
                                     retValue = dl;
                                     return true;
@@ -967,9 +967,7 @@ namespace Kernel.Message
 					case "float":	return "System.Single";
 					case "double":	return "System.Double";
 					case "string":	return "System.String";
-					// The name returned for "bool" is "System.Bool", not the framework name
-					// "System.Boolean", so resolving it with Type.GetType gives null.
-					case "bool":	return "System.Bool";	
+					case "bool":	return "System.Boolean";
 					default:		return null;
 				}
 			}

@@ -234,6 +234,30 @@ namespace Kernel.Message.Tests
 				Assert.Fail("Equals Binary compare fails.");
             
 		}
-		
+
+		/// <summary>
+		/// An empty cell or collection value compares as the empty string.
+		/// </summary>
+		[Test]
+		public void CompareDataWithEmptyCells()
+		{
+			Table table = new Table("Table");
+			ColumnSet columns = new ColumnSet();
+			columns.Add("Name", typeof(string));
+			columns.Add("Note", typeof(string));
+			table.Columns = columns;
+			DataLine row = table.NewDataLine();
+			row["Name"] = "a";
+			table.Add(row);
+
+			Table copy = (Table)table.Copy();
+			Assert.IsEmpty(GenericFrameBaseComparer.DataCompare(table, copy));
+			copy[0]["Note"] = "x";
+			Assert.AreEqual(new string[]{ "Table.[a].Note$$x" }, GenericFrameBaseComparer.DataCompare(table, copy));
+
+			Collection collection = new Collection("Collection");
+			collection.Add("Note", typeof(string));
+			Assert.IsEmpty(GenericFrameBaseComparer.DataCompare(collection, collection.Copy()));
+		}
 	}
 }
