@@ -166,9 +166,7 @@ namespace SelviVex.Tools.DataToPython
 
                 // Headers
                 StringBuilder strLine = new StringBuilder();
-                // The header separator after Timestamp is always a comma, whatever separator the
-                // data uses.
-                strLine.Append("Timestamp,");
+                strLine.Append("Timestamp" + strSepChar);
                 List<float> convertFunction=dict.MainDivisors;
                 foreach (string col in dict.MainTrendsNames)
                 {
@@ -201,9 +199,9 @@ namespace SelviVex.Tools.DataToPython
                         float divisor = convertFunction[j];
                         if (divisor < 0)
                         { 
-                            // Markers are resolved only when the mode column is past index 0;
+                            // Markers are resolved only when the mode column is present;
                             // otherwise the value is divided by the negative marker itself.
-                            if (regulationModeIndex > 0)
+                            if (regulationModeIndex >= 0)
                             {
                                 if (divisor == -1)
                                     divisor = (float)this.IntModeDivisor(regulationMode);
@@ -281,7 +279,7 @@ namespace SelviVex.Tools.DataToPython
         }
 
         /// <summary>
-        /// Returns one MyData per version 1 to 3 file; unreadable files are reported and skipped,
+        /// Returns one MyData per version 0 to 3 file; unreadable files are reported and skipped,
         /// and only IOException is caught while decoding, so other errors propagate out of the
         /// worker.
         /// </summary>
@@ -308,11 +306,11 @@ namespace SelviVex.Tools.DataToPython
 			    try
 				 {
 					#region V0 Files
-					// Files without a Version property take the version 0 path, which decodes but
-					// adds nothing to the result list.
+					// Files without a Version property take the version 0 path.
 					if (!pack.Properties.ContainsKey("Version")) 
                      {
-					     ProcessVersion0(file, pack);
+					     frameDictionary = ProcessVersion0(file, pack);
+					     Dic.Add(frameDictionary);
 				     }
 					#endregion
 					#region V1 Files
@@ -349,9 +347,10 @@ namespace SelviVex.Tools.DataToPython
         /// <summary>
         /// Version 0 rows follow the Log table column order; each value is read by its declared
         /// type and scaled by column name. RegulationMode must precede External and Internal
-        /// columns in a row for their divisors to use the current mode.
+        /// columns in a row for their divisors to use the current mode. The values are scaled
+        /// here, so every divisor of the result is 1.
         /// </summary>
-        private void ProcessVersion0(string file, Composite pack)
+        private MyData ProcessVersion0(string file, Composite pack)
         {
             Binary raw = (pack["RawPacket"] as Binary);
             Table log = (pack["Log"] as Table);
@@ -401,6 +400,12 @@ namespace SelviVex.Tools.DataToPython
                 // Duplicate timestamps make Dictionary.Add throw.
                 dic.Add(JulianDayToDateTime(timestamp), dataLine.ToArray());
             }
+            MyData myData = new MyData();
+            myData.FileName = file;
+            myData.Data = dic;
+            myData.MainTrendsNames = headers;
+            foreach (string header in headers) myData.MainDivisors.Add(1);
+            return myData;
         }
         private MyData ProcessVersion1(string file, Composite pack, bool detectXarc)
         {
