@@ -174,11 +174,11 @@ namespace Kernel.Message
 			// write properties
 			_properties.Serialize(stream);
 
-			// write data
-			writer.Write(_buffer.Length);
+			// write data; a null buffer is written as an empty one
+			writer.Write(_buffer == null ? 0 : _buffer.Length);
 			// Layout is properties, then a four-byte little-endian length, then the raw bytes;
 			// Unserialize reads them back in this same order.
-			writer.Write(_buffer);
+			writer.Write(_buffer ?? new byte[0]);
 		}
 
 		/// <summary>

@@ -132,10 +132,19 @@ namespace Kernel.Message
 			// and the value. Unserialize reads this same order.
 			writer.BinaryWriter.Write(version); //write serialization version
 			
-			writer.BinaryWriter.Write(_properties.Count);
+			// Null values, which Add lets in, are left out as in the XML form.
+			int count = 0;
+			foreach(DictionaryEntry propertyLine in _properties)
+			{
+				if(propertyLine.Value != null)
+				{count++;}
+			}
+			writer.BinaryWriter.Write(count);
 			
 			foreach(DictionaryEntry propertyLine in _properties)
 			{
+				if(propertyLine.Value == null)
+				{continue;}
 				writer.BinaryWriter.Write((string)propertyLine.Key);
 
 				DataType transmissionType = Transform.TransmisionType(propertyLine.Value.GetType());
@@ -211,8 +220,8 @@ namespace Kernel.Message
 			_properties.Clear();
 
 			// Reading starts from the element after the current one; the loop stops at the first
-			// node that is not a start element.
-			bool continueRead = reader.Read();
+			// node that is not a start element. An empty properties element is left where it is.
+			bool continueRead = !reader.IsEmptyElement && reader.Read();
 
 			reader.MoveToContent();
 			while(continueRead)

@@ -30,6 +30,21 @@ namespace Kernel.Message.Tests
 			}
 		}
 
+		/// <summary>
+		/// A frame with no memory and a null property stored through Add still copies.
+		/// </summary>
+		[Test]
+		public void CopyWithoutData()
+		{
+			Binary b = new Binary();
+			b.Properties.Add("Note", null);
+
+			Binary copy = (Binary)b.Copy();
+
+			Assert.AreEqual(new byte[0], copy.Memory);
+			Assert.IsFalse(copy.Properties.ContainsKey("Note"));
+		}
+
 		[Test]
 		public void SerializeUnserializeTest()
 		{
