@@ -132,9 +132,9 @@ namespace Kernel.Message
 		public void UnserializeFromXml(XmlTextReader reader)
 		{
 			// Leaves the reader on the first node after the last column element, which is what the
-			// caller reads next.
+			// caller reads next; an empty columns element is left where it is.
 			Clear();
-			bool moreNodes = reader.Read();
+			bool moreNodes = !reader.IsEmptyElement && reader.Read();
 			reader.MoveToContent();
 			while(moreNodes)
 			{
@@ -196,8 +196,8 @@ namespace Kernel.Message
 			{
 				throw new ArgumentException("Variable already defined");
 			}
-			_hashtable.Add(column.Name, column);
 			_columns.Insert(index, column);
+			_hashtable.Add(column.Name, column);
 		}
 
 		public void Remove(Column column)
@@ -309,9 +309,12 @@ namespace Kernel.Message
 
 		public override int GetHashCode()
 		{
+			// Built from the columns in order, as Equals compares them.
 			int hash = 17;
-			hash = 37 * hash + _columns.GetHashCode();
-			hash = 37 * hash + _hashtable.GetHashCode();
+			foreach(Column column in _columns)
+			{
+				hash = 37 * hash + column.GetHashCode();
+			}
 			return hash;
 		}
 

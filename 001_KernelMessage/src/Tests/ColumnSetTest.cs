@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.IO;
+using System.Xml;
 using NUnit.Framework;
 
 
@@ -58,6 +61,26 @@ namespace Kernel.Message.Tests
 				Assert.Fail("Test equals fails when two columns have different types...");
 			}
 
+			// Equal sets find each other as hashtable keys.
+			Hashtable keys = new Hashtable();
+			keys[cols[0]] = "found";
+			Assert.AreEqual("found", keys[cols[1]]);
+		}
+
+		/// <summary>
+		/// An empty columns element is read in place, leaving the element after it to the caller.
+		/// </summary>
+		[Test]
+		public void EmptyXmlLeavesTheNextElement()
+		{
+			XmlTextReader reader = new XmlTextReader(new StringReader("<table><columns /><rows /></table>"));
+			reader.Read();
+			reader.Read();
+
+			new ColumnSet().UnserializeFromXml(reader);
+			reader.Read();
+
+			Assert.AreEqual("rows", reader.Name);
 		}
 	}
 }
