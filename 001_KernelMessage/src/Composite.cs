@@ -219,7 +219,11 @@ namespace Kernel.Message
 
 		public void CopyTo(Array array, int index)
 		{
-			_frames.CopyTo(array, index);
+			// Copies the frames, as the enumerator yields them, not their Bags.
+			foreach(Bag bag in _frames)
+			{
+				array.SetValue(bag.Frame, index++);
+			}
 		}
 
 		public IEnumerator GetEnumerator()
@@ -379,6 +383,13 @@ namespace Kernel.Message
 			{
 				throw new ApplicationException("Expected a composite element.");
 			}
+			// An empty composite has no closing tag; stepping past it leaves the reader where
+			// ReadEndElement would.
+			if(reader.IsEmptyElement)
+			{
+				reader.Read();
+				return;
+			}
 			bool moreNodes = reader.Read();
 			reader.MoveToContent();
 			while(moreNodes)
@@ -397,8 +408,11 @@ namespace Kernel.Message
 							string name = reader.GetAttribute("name");
 							// Moves onto the child element, whose name selects the frame type.
 							reader.Read();
+							reader.MoveToContent();
 							FrameBase frame = FrameFactory.BuildFromName(reader.Name);
 							frame.UnserializeFromXml(reader);
+							// Onto the closing leaf tag, past any whitespace, for the Read below.
+							reader.MoveToContent();
 							if(name == null)
 							{
 								Add(frame);

@@ -42,5 +42,44 @@ namespace Kernel.Message.Tests
 			TestHelper.CompareTable((Table)composite["Table"], (Table)result["Table"]);
 			Assert.IsEmpty(GenericFrameBaseComparer.DataCompare(composite, result));
 		}
+
+		/// <summary>
+		/// Indented XML, with an empty composite and empty properties written as self-closing
+		/// elements, reads back whole.
+		/// </summary>
+		[Test]
+		public void IndentedXmlWithAnEmptyComposite()
+		{
+			Composite composite = new Composite("Root");
+			composite.Add("Empty", new Composite());
+			Composite noted = new Composite();
+			noted.Properties.Add("Note", null);
+			composite.Add("Noted", noted);
+			composite.Add("Table", TestHelper.CreateRandomTable(2));
+			StringWriter text = new StringWriter();
+			XmlTextWriter writer = new XmlTextWriter(text);
+			writer.Formatting = Formatting.Indented;
+			composite.SerializeToXml(writer);
+			writer.Flush();
+
+			Composite result = new Composite();
+			result.UnserializeFromXml(new XmlTextReader(new StringReader(text.ToString())));
+
+			Assert.AreEqual(0, ((Composite)result["Empty"]).Count);
+			TestHelper.CompareTable((Table)composite["Table"], (Table)result["Table"]);
+		}
+
+		[Test]
+		public void CopyToGivesFrames()
+		{
+			Composite composite = new Composite();
+			Binary binary = new Binary();
+			composite.Add("Binary", binary);
+			FrameBase[] frames = new FrameBase[1];
+
+			composite.CopyTo(frames, 0);
+
+			Assert.AreSame(binary, frames[0]);
+		}
 	}
 }
