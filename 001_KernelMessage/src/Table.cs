@@ -632,7 +632,6 @@ namespace Kernel.Message
 					{
 						buffer.AppendFormat("{0}: {1}\n", p.Key, p.Value);
 					}
-					buffer.Append(this.ToString());
 					buffer.Append(_columns.ToString());
 					break;
 					
@@ -1041,11 +1040,11 @@ namespace Kernel.Message
 			if (source == null)
 				throw new ArgumentNullException("The source can't be null");
 			
-			// Columns are compared by position over the source's column count. When all of them
+			// Columns are compared by position when both tables have as many. When all of them
 			// match, values are copied straight by position; otherwise each row goes through
 			// DataLine.Filter against this table's columns.
-			bool bEqual = true;
-			for(int k = 0; k < source._columns.Count; k++) 
+			bool bEqual = source._columns.Count == this._columns.Count;
+			for(int k = 0; bEqual && k < source._columns.Count; k++) 
 			{
 				if (!source.Columns[k].Equals(this._columns[k])) 
 				{
@@ -1104,8 +1103,8 @@ namespace Kernel.Message
 			{
 				// Each table is checked separately, so tables with matching and with different
 				// layouts can be mixed.
-				bool bEqual = true;
-				for(int k = 0; k < t._columns.Count; k++) 
+				bool bEqual = t._columns.Count == output.Count;
+				for(int k = 0; bEqual && k < t._columns.Count; k++) 
 				{
 					if (!t.Columns[k].Equals(output[k])) 
 					{

@@ -76,6 +76,7 @@ namespace Kernel.Message.Tests
 		}
 
 
+		[Test]
 		public void DataTypeTest()
 		{
 			ColumnSet columns = new ColumnSet();
@@ -97,15 +98,16 @@ namespace Kernel.Message.Tests
 			line["Float"] = 3;
 			line["Int"] = 4F;
 			// A string column takes an int value; Int being given a float is what should raise
-			// MessageException.
+			// MessageException. The indexer converts, so the float goes in through ToArray.
 			line["String"] = 5; // should still be ok
 			table.Add(line);
+			line.ToArray()[2] = 4F;
 
 			// should fail, since Int is a int column, but we are going to insert a float
 			MemoryStream stream = new MemoryStream();
 			// Add accepted the mistyped line, so MessageException is expected from Serialize
 			// rather than from Add.
-			table.Serialize(stream);
+			Assert.Throws<InvalidMessageException>(delegate { table.Serialize(stream); });
 		}
 
 		// Test DataView
@@ -166,6 +168,13 @@ namespace Kernel.Message.Tests
 				Assert.Fail("Union is of different lenght");
 			if(second.Count != rowCount2)
 				Assert.Fail("Union is of different lenght");
+
+			// The tables have more columns than the output, which starts as theirs.
+			ColumnSet timeAndName = new ColumnSet();
+			timeAndName.Add(new Column("Time", typeof(DateTime)));
+			timeAndName.Add(new Column("Name", typeof(string)));
+			if(Table.Union(tableList.ToArray(typeof(Table)) as Table[], timeAndName).Count != rowCount2)
+				Assert.Fail("Union is of different lenght");
 		}
 
 		/// <summary>
@@ -190,6 +199,12 @@ namespace Kernel.Message.Tests
 			// rows.
 			secondTable = TestHelper.CreateRandomTable(rowCount);
 
+			firstTable.Union(secondTable);
+			if(firstTable.Count != (rowCount*2))
+					Assert.Fail("Union is of different lenght");
+
+			// The source has more columns than this table, which starts as the source does.
+			firstTable = TestHelper.CreateRandomTable(rowCount).RemoveColumns(new string[] { "Time", "Name" });
 			firstTable.Union(secondTable);
 			if(firstTable.Count != (rowCount*2))
 					Assert.Fail("Union is of different lenght");
@@ -462,13 +477,13 @@ namespace Kernel.Message.Tests
 			newObject = (Table) format.Deserialize(stream);
 
 			// check for data equality
-			if((string)newObject[0]["Name"]!="Anna" && ((int)newObject[0]["Value"]!=10))
+			if((string)newObject[0]["Name"]!="Anna" || ((int)newObject[0]["Value"]!=10))
 				Assert.Fail("Data check failed, data did not prevail");
 
-			if((string)newObject[1]["Name"]!="Beth" && ((int)newObject[1]["Value"]!=15))
+			if((string)newObject[1]["Name"]!="Beth" || ((int)newObject[1]["Value"]!=15))
 				Assert.Fail("Data check failed, data did not prevail");
 
-			if(newObject.Name!="Chicks" && (string)newObject.Properties["Beauty"]!="High")
+			if(newObject.Name!="Chicks" || (string)newObject.Properties["Beauty"]!="High")
 				Assert.Fail("Properties check failed...");
 		}
 
@@ -829,6 +844,10 @@ namespace Kernel.Message.Tests
 			if(Convert.ToSingle(Transform.ScaleValue((float)120453, 0.0001)) != (float)12.0453)
 				Assert.Fail("Float Scale Failed");
 			
+			// Check a char above 32767
+			if(Convert.ToDouble(Transform.ScaleValue('\u8A9E', 2.0)) != 0x8A9E * 2.0)
+				Assert.Fail("Char Scale Failed");
+
 			// Check nullity
 			if(Transform.ScaleValue(null, 1.0) != null)
 				Assert.Fail("null on data Failed");
