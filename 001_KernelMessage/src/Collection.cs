@@ -410,11 +410,11 @@ namespace Kernel.Message
 
 			//Adds a node in the hashtable
 			Bag bag = new Bag(key, type);
-			// Index may be 0 to Count inclusive; Count appends at the end.
-			_hashtable.Add(key, bag);
 
-			//Insert the node in the array list
+			//Insert the node in the array list first, so a bad index leaves the hashtable as it was.
+			// Index may be 0 to Count inclusive; Count appends at the end.
 			_arrayList.Insert(index, bag);
+			_hashtable.Add(key, bag);
 		}
 
 		/// <summary>
@@ -441,10 +441,10 @@ namespace Kernel.Message
 
 			//Adds a node in the hashtable
 			Bag bag = new Bag(key, data.GetType(), data);
-			_hashtable.Add(key, bag);
 
-			//Insert the node in the array list
+			//Insert the node in the array list first, so a bad index leaves the hashtable as it was.
 			_arrayList.Insert(index,bag);
+			_hashtable.Add(key, bag);
 		}
 
 		/// <summary>

@@ -53,10 +53,9 @@ namespace Kernel.Message
     {
       BinaryReader reader = new BinaryReader(stream);
 
-      _tag = new byte[4];
       // Only the tag bytes are read here; whether they name a known frame type is decided later by
-      // FrameFactory.
-      reader.Read(_tag,0,4);     
+      // FrameFactory. ReadBytes keeps reading until it has all four.
+      _tag = reader.ReadBytes(4);
       
       this._version = reader.ReadByte();
 
