@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Kernel.Message;
 using NUnit.Framework;
 
@@ -14,20 +16,21 @@ namespace SelviVex.Tools.DataToPython.Tests
     public class Bin2TableTest
     {
         // The definition cache is keyed on this text alone, so each version gets its own id. The
-        // first object is logged, the second is not; the bit field leaves its second bit unnamed.
+        // first object is logged, the second is not; the bit field leaves its second bit unnamed,
+        // and Count has no divisor.
         private const string Definition = "<definition id='{0}'><object logged='y'>"
             + "<field type='s' div='1'>RegStatus.RegulationMode</field><field type='s' div='I'>Current</field>"
             + "<field type='s' div='E'>Voltage</field><field type='s' div='I|E'>Power</field>"
             + "<field type='b'><bit>Run</bit><bit></bit><bit>Fault</bit></field></object>"
-            + "<object><field type='s' div='10'>Pressure</field></object></definition>";
+            + "<object><field type='s' div='10'>Pressure</field><field type='s'>Count</field></object></definition>";
 
         private const string Logged = "Timestamp,RegStatus.RegulationMode,Current,Voltage,Power,Run,Fault\n"
             + "2024-01-02 03:04:05.000,201,12.34,230,55.5,1,1\n"
             + "2024-01-02 03:04:05.250,1,5,70,8,0,0\n";
 
-        private const string All = "Timestamp,RegStatus.RegulationMode,Current,Voltage,Power,Run,Fault,Pressure\n"
-            + "2024-01-02 03:04:05.000,201,12.34,230,55.5,1,1,25\n"
-            + "2024-01-02 03:04:05.250,1,5,70,8,0,0,3\n";
+        private const string All = "Timestamp,RegStatus.RegulationMode,Current,Voltage,Power,Run,Fault,Pressure,Count\n"
+            + "2024-01-02 03:04:05.000,201,12.34,230,55.5,1,1,25,9\n"
+            + "2024-01-02 03:04:05.250,1,5,70,8,0,0,3,4\n";
 
         private const string Version0 = "Timestamp,RegulationMode,I1,V1,PressuresIn,ExternalRef,InternalRef,RawOutputs1,Run\n"
             + "2023-02-25 06:00:00.000,201,12.34,230,5.5,500,8,10000,1\n";
@@ -43,6 +46,8 @@ namespace SelviVex.Tools.DataToPython.Tests
             WriteVersionN(Path.Combine(folder, "b1.bin"), 1);
             WriteVersionN(Path.Combine(folder, "sub", "c2.bin"), 2);
             WriteVersionN(Path.Combine(folder, "sub", "d3.bin"), 3);
+            // A version no reader knows is reported and skipped.
+            WriteVersionN(Path.Combine(folder, "sub", "d7.bin"), 7);
             File.WriteAllText(Path.Combine(folder, "sub", "e.bin"), "not a message");
         }
 
@@ -91,13 +96,13 @@ namespace SelviVex.Tools.DataToPython.Tests
         private static void WriteVersionN(string file, int version)
         {
             // Two rows: the mode, Current, Voltage, Power, the bit field and, for version 1 only,
-            // Pressure.
-            short[][] rows = { new short[] { 201, 1234, 2300, 555, 5, 250 }, new short[] { 1, 500, 70, 800, 2, 30 } };
+            // Pressure and Count.
+            short[][] rows = { new short[] { 201, 1234, 2300, 555, 5, 250, 9 }, new short[] { 1, 500, 70, 800, 2, 30, 4 } };
             MemoryStream raw = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(raw);
             foreach (short[] row in rows)
             {
-                for (int i = 0; i < (version == 1 ? 6 : 5); i++)
+                for (int i = 0; i < (version == 1 ? 7 : 5); i++)
                     writer.Write(row[i]);
             }
 
@@ -132,6 +137,24 @@ namespace SelviVex.Tools.DataToPython.Tests
                 "-d", folder, "-f", Path.Combine(folder, "sub", "d3.bin"), Path.Combine(folder, "b1.bin") });
 
             Assert.AreEqual(new string[] { Lines(All), Lines(Logged) }, results);
+        }
+
+        [Test]
+        public void CommaDecimalCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            List<string> results;
+            try
+            {
+                results = new Bin2Table().GetResults(new string[] { "-f", Path.Combine(folder, "b1.bin") });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.AreEqual(new string[] { Lines(All) }, results);
         }
 
         [Test]

@@ -112,8 +112,8 @@ namespace SelviVex.Tools.DataToPython
             }
 
             bool anyBusy;
-            // Polls every millisecond until no worker reports busy; results arrive through the
-            // completion handler.
+            // Polls every millisecond until no worker reports busy and every completion handler,
+            // which runs after IsBusy turns false, has added its results.
             do
             {
                 anyBusy = false; // assume they are all done
@@ -124,6 +124,10 @@ namespace SelviVex.Tools.DataToPython
                 }
                 // check if all done every 1 ms
                 Thread.Sleep(1);
+                lock (resultsList)
+                {
+                    anyBusy = anyBusy || resultsList.Count < bwList.Count;
+                }
             } while (anyBusy);
 
             // merge results
@@ -184,7 +188,7 @@ namespace SelviVex.Tools.DataToPython
                     if (!it.MoveNext())
                         break;
                     DateTime t = it.Current.Key;
-                    strLine.Append(t.ToString("yyyy-MM-dd HH:mm:ss.fff") + strSepChar);
+                    strLine.Append(t.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + strSepChar);
                     float[] row = it.Current.Value;
                     // Looked up per row; -1 means the mode column is absent and the marker
                     // divisors stay negative.
@@ -220,9 +224,9 @@ namespace SelviVex.Tools.DataToPython
                                 }
                             }
                         }
-                        // Uses the current culture for number formatting, so a comma decimal
-                        // separator would clash with the comma column separator.
-                        strLine.Append((row[j]/divisor).ToString() + strSepChar);
+                        // Invariant formatting keeps the decimal point from clashing with the
+                        // comma column separator.
+                        strLine.Append((row[j]/divisor).ToString(CultureInfo.InvariantCulture) + strSepChar);
                     }
 
                     writer.WriteLine(strLine.ToString(0, strLine.Length - 1));
@@ -274,14 +278,13 @@ namespace SelviVex.Tools.DataToPython
         {
             // Slice bounds by integer division: 10 files on 4 workers give [0,2), [2,5), [5,7),
             // [7,10), covering every file once.
-            List<MyData> Dic = ProcessFiles(bw, files, i * files.Length / cpuCount, Math.Min(files.Length,(i+1) * files.Length / cpuCount) , false);
+            List<MyData> Dic = ProcessFiles(bw, files, i * files.Length / cpuCount, Math.Min(files.Length,(i+1) * files.Length / cpuCount) , findXarc);
             return Dic;
         }
 
         /// <summary>
-        /// Returns one MyData per version 0 to 3 file; unreadable files are reported and skipped,
-        /// and only IOException is caught while decoding, so other errors propagate out of the
-        /// worker.
+        /// Returns one MyData per version 0 to 3 file; files that cannot be read or decoded are
+        /// reported and skipped.
         /// </summary>
         private List<MyData> ProcessFiles(BackgroundWorker bw, string[] files, int startIndex, int endIndex, bool detectXarc)
         {
@@ -338,7 +341,7 @@ namespace SelviVex.Tools.DataToPython
 					else throw new InvalidDataException();
 					#endregion
 				 }
-				 catch (IOException excp) { Console.WriteLine(file + " " + excp.Message + " " + excp.StackTrace); }
+				 catch (Exception excp) { Console.WriteLine(file + " " + excp.Message + " " + excp.StackTrace); }
                 }
             }
             return Dic;
@@ -488,8 +491,8 @@ namespace SelviVex.Tools.DataToPython
                             float divisorValue = 0;
                             string divValue = it.Current.GetAttribute("div", String.Empty);
                             // Only plain decimal digits and a point parse, so a leading sign
-                            // fails; 0 becomes 1 to avoid division by zero. Unparsed text other
-                            // than I, E or I|E leaves the divisor at 0.
+                            // fails; 0 becomes 1 to avoid division by zero. A missing div, or
+                            // unparsed text other than I, E or I|E, gives 1.
                             if (float.TryParse(divValue, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out divisorValue))
                             {
                                 if (divisorValue == 0) divisorValue = 1;
@@ -502,6 +505,8 @@ namespace SelviVex.Tools.DataToPython
                                     divisorValue=-2;
                                 else if (string.Equals(divValue,"I|E"))
                                     divisorValue=-3;
+                                else
+                                    divisorValue=1;
                             }
                         
                             mainDivisors.Add(divisorValue);
