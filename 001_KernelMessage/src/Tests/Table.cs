@@ -169,7 +169,7 @@ namespace Kernel.Message.Tests
 			if(second.Count != rowCount2)
 				Assert.Fail("Union is of different lenght");
 
-			// The tables have more columns than the output, which starts as theirs.
+			// The output holds only the first two of the tables' columns.
 			ColumnSet timeAndName = new ColumnSet();
 			timeAndName.Add(new Column("Time", typeof(DateTime)));
 			timeAndName.Add(new Column("Name", typeof(string)));
@@ -203,7 +203,7 @@ namespace Kernel.Message.Tests
 			if(firstTable.Count != (rowCount*2))
 					Assert.Fail("Union is of different lenght");
 
-			// The source has more columns than this table, which starts as the source does.
+			// This table holds only the first two of the source's columns.
 			firstTable = TestHelper.CreateRandomTable(rowCount).RemoveColumns(new string[] { "Time", "Name" });
 			firstTable.Union(secondTable);
 			if(firstTable.Count != (rowCount*2))
