@@ -1169,8 +1169,8 @@ namespace Kernel.Message
 			Collection collection = new Collection();
 			collection.Properties = (Properties)table.Properties.Clone();
 
-			foreach(Column columns in dataLine.Columns)
-				collection.Add(columns.Name, columns.Type, dataLine[columns.Name]);
+			foreach(Column column in dataLine.Columns)
+				collection.Add(column.Name, column.Type, dataLine[column.Name]);
 
 			return collection;
 		}

@@ -124,8 +124,8 @@ namespace Kernel.Message
 			}
 			else if(structure is Collection)
 			{
-				Collection composite = (Collection)structure;
-				foreach(string key in composite.Keys)
+				Collection collection = (Collection)structure;
+				foreach(string key in collection.Keys)
 				{
 					string currentPath = path.Remove(0, 1) + "." + key;
 					DataLine modification = FindRowByPath(adjustPath(currentPath), modifications);
@@ -139,7 +139,7 @@ namespace Kernel.Message
 						modification["Path"] = adjustPath(currentPath);
 						modifications.Add(modification);
 					}
-					modification[targetVersion] = Convert.ToString(composite[key]);
+					modification[targetVersion] = Convert.ToString(collection[key]);
 				}
 			}
 			else if(structure is Table)

@@ -95,13 +95,13 @@ namespace Kernel.Message
 			//Decides next action depending on the type
 			if(objectType == typeof(Composite))
 			{
-				Composite isComposite = model as Composite;
+				Composite composite = model as Composite;
 
 				// A child key takes priority over every modifier, so a child literally named
 				// "@Count" or "[0]" is returned as a child.
-				if(isComposite.ContainsKey(partialPath))
+				if(composite.ContainsKey(partialPath))
 				{
-					return isComposite[partialPath];
+					return composite[partialPath];
 				}
 				else if(partialPath.Contains("["))
 				{
@@ -112,9 +112,9 @@ namespace Kernel.Message
 					if(int.TryParse(index, out intIndex))
 					{
 						// There is no lower-bound check, so "[-1]" reaches the indexer.
-						if(intIndex < isComposite.Count)
+						if(intIndex < composite.Count)
 						{	
-							return isComposite[intIndex];
+							return composite[intIndex];
 						}
 					}
 					throw new PathNotFoundException(partialPath);
@@ -124,7 +124,7 @@ namespace Kernel.Message
 					string command = partialPath.Replace("@", "");
 					if(command == "Count")
 					{
-						return isComposite.Count;
+						return composite.Count;
 					}
 					else
 					{
@@ -135,9 +135,9 @@ namespace Kernel.Message
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isComposite.Properties.ContainsKey(propertyName))
+                    if(composite.Properties.ContainsKey(propertyName))
                     {
-                        bool negation = (bool)isComposite.Properties[propertyName];
+                        bool negation = (bool)composite.Properties[propertyName];
                         return !negation;
                     }
                     else
@@ -147,9 +147,9 @@ namespace Kernel.Message
                 }
                 else
                 {
-                    if(isComposite.Properties.ContainsKey(partialPath))
+                    if(composite.Properties.ContainsKey(partialPath))
 					{
-						return isComposite.Properties[partialPath];
+						return composite.Properties[partialPath];
 					}
                     else
                     {
@@ -161,7 +161,7 @@ namespace Kernel.Message
 			}
 			else if(objectType == typeof(Collection))
 			{
-				Collection isCollection = model as Collection;
+				Collection collection = model as Collection;
 
                 // In a Collection, negation checks the collection's own entries before its
                 // Properties.
@@ -169,14 +169,14 @@ namespace Kernel.Message
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isCollection.ContainsKey(propertyName))
+                    if(collection.ContainsKey(propertyName))
                     {
-                        bool negation = (bool)isCollection[propertyName];
+                        bool negation = (bool)collection[propertyName];
                         return !negation;
                     }
-                    else if(isCollection.Properties.ContainsKey(propertyName))
+                    else if(collection.Properties.ContainsKey(propertyName))
                     {
-                        bool negation = (bool)isCollection.Properties[propertyName];
+                        bool negation = (bool)collection.Properties[propertyName];
                         return !negation;
                     }
                     else
@@ -186,13 +186,13 @@ namespace Kernel.Message
                 }
                 else
                 {
-                    if(isCollection.ContainsKey(partialPath))
+                    if(collection.ContainsKey(partialPath))
                     {
-                        return isCollection[partialPath];
+                        return collection[partialPath];
                     }
-                    else if(isCollection.Properties.ContainsKey(partialPath))
+                    else if(collection.Properties.ContainsKey(partialPath))
                     {
-                        return isCollection.Properties[partialPath];
+                        return collection.Properties[partialPath];
                     }
                     else
                     {
@@ -203,21 +203,21 @@ namespace Kernel.Message
 			}
 			else if(objectType == typeof(Table))
 			{
-				Table isTable = (Table)model;
+				Table table = (Table)model;
 			
 				// Plain table properties are matched before any modifier, so a property whose name
 				// contains "[", "!" or "@" is still reachable.
-				if(isTable.Properties.ContainsKey(partialPath))
+				if(table.Properties.ContainsKey(partialPath))
 				{
-					return isTable.Properties[partialPath];
+					return table.Properties[partialPath];
 				}
                 else if(partialPath.Contains("!"))
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isTable.Properties.ContainsKey(propertyName))
+                    if(table.Properties.ContainsKey(propertyName))
                     {
-                        bool negation = (bool)isTable.Properties[propertyName];
+                        bool negation = (bool)table.Properties[propertyName];
                         return !negation;
                     }
                     else
@@ -250,12 +250,12 @@ namespace Kernel.Message
                             string columnQueryRight = queryRightSplit[0];
                             string valueQueryRight = queryRightSplit[1].Replace("{dot}",".");
 
-                            if(isTable.Columns.Contains(columnQueryLeft) && isTable.Columns.Contains(columnQueryRight))
+                            if(table.Columns.Contains(columnQueryLeft) && table.Columns.Contains(columnQueryRight))
                             {
                                 // The first matching row wins. Values are compared by their
                                 // ToString() text, which is culture-dependent for numbers and
                                 // dates.
-                                foreach(DataLine dl in isTable)
+                                foreach(DataLine dl in table)
                                 {
                                     if(Convert.ToString(dl[columnQueryLeft]) == valueQueryLeft
                                         && Convert.ToString(dl[columnQueryRight]) == valueQueryRight)
@@ -273,13 +273,13 @@ namespace Kernel.Message
                     else if(indexPath.Contains("="))
                     {
                         //path query
-                        string[] querySlit = indexPath.Split('=');
-                        string column = querySlit[0];
-                        string value = querySlit[1].Replace("{dot}",".");
+                        string[] querySplit = indexPath.Split('=');
+                        string column = querySplit[0];
+                        string value = querySplit[1].Replace("{dot}",".");
 
-                        if(isTable.Columns.Contains(column))
+                        if(table.Columns.Contains(column))
                         {
-                            foreach(DataLine dl in isTable)
+                            foreach(DataLine dl in table)
                             {
                                 if(Convert.ToString(dl[column]) == value)
                                 {
@@ -297,9 +297,9 @@ namespace Kernel.Message
                         int intIndex = 0;
                         if(int.TryParse(indexPath, out intIndex))
                         {
-                            if(intIndex < isTable.Count)
+                            if(intIndex < table.Count)
                             {	
-                                return isTable[intIndex];
+                                return table[intIndex];
                             }
                         }
                     }
@@ -311,7 +311,7 @@ namespace Kernel.Message
 					string command = partialPath.Replace("@", "");
 					if(command == "Count")
 					{
-						return isTable.Count;
+						return table.Count;
 					}
 					else
 					{
@@ -321,9 +321,9 @@ namespace Kernel.Message
 				else
 				{
 					//look for the path in the table properties
-					if(isTable.Properties.ContainsKey(partialPath))
+					if(table.Properties.ContainsKey(partialPath))
 					{
-						return isTable.Properties[partialPath];
+						return table.Properties[partialPath];
 					}
 					else
 					{					
@@ -337,21 +337,21 @@ namespace Kernel.Message
 
 			else if(objectType == typeof(DataLine))
 			{
-				DataLine isDataLine = model as DataLine;
+				DataLine dataLine = model as DataLine;
 
 				// A column name wins over the "!" modifier. Any other segment under a row is an
 				// error, because rows have no nested children.
-				if(isDataLine.Columns.Contains(partialPath))
+				if(dataLine.Columns.Contains(partialPath))
 				{
-					return isDataLine[partialPath];
+					return dataLine[partialPath];
 				}
                 else if(partialPath.Contains("!"))
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isDataLine.Columns.Contains(propertyName))
+                    if(dataLine.Columns.Contains(propertyName))
                     {
-                        bool negation = (bool)isDataLine[propertyName];
+                        bool negation = (bool)dataLine[propertyName];
                         return !negation;
                     }
                     else
@@ -398,11 +398,11 @@ namespace Kernel.Message
 			//Decides next action depending on the type
 			if(objectType == typeof(Composite))
 			{
-				Composite isComposite = model as Composite;
+				Composite composite = model as Composite;
 
-				if(isComposite.ContainsKey(partialPath))
+				if(composite.ContainsKey(partialPath))
 				{
-					retValue = isComposite[partialPath];
+					retValue = composite[partialPath];
 					return true;
 				}
 				else if(partialPath.Contains("["))
@@ -413,9 +413,9 @@ namespace Kernel.Message
 					int intIndex = 0;
 					if(int.TryParse(index, out intIndex))
 					{
-						if(intIndex < isComposite.Count)
+						if(intIndex < composite.Count)
 						{	
-							retValue = isComposite[intIndex];
+							retValue = composite[intIndex];
 							return true;
 						}
 					}
@@ -430,7 +430,7 @@ namespace Kernel.Message
 					string command = partialPath.Replace("@", "");
 					if(command == "Count")
 					{
-						retValue = isComposite.Count;
+						retValue = composite.Count;
 						return true;
 					}
 					else
@@ -442,9 +442,9 @@ namespace Kernel.Message
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isComposite.Properties.ContainsKey(propertyName))
+                    if(composite.Properties.ContainsKey(propertyName))
                     {
-                        bool negation = (bool)isComposite.Properties[propertyName];
+                        bool negation = (bool)composite.Properties[propertyName];
                         retValue = !negation;
                         return true;
                     }
@@ -453,9 +453,9 @@ namespace Kernel.Message
                         return false;
                     }
                 }
-                else if(isComposite.Properties.ContainsKey(partialPath))
+                else if(composite.Properties.ContainsKey(partialPath))
                 {
-					retValue = isComposite.Properties[partialPath];
+					retValue = composite.Properties[partialPath];
 					return true;
 				}
 
@@ -463,20 +463,20 @@ namespace Kernel.Message
 			}
 			else if(objectType == typeof(Collection))
 			{
-				Collection isCollection = model as Collection;
+				Collection collection = model as Collection;
 				if(partialPath.Contains("!"))
 				{
 					//Negation modifier
 					string propertyName = partialPath.Replace("!", "");
-					if(isCollection.ContainsKey(propertyName))
+					if(collection.ContainsKey(propertyName))
 					{
-						bool negation = (bool)isCollection[propertyName];
+						bool negation = (bool)collection[propertyName];
 						retValue = !negation;
 						return true;
 					}
-					else if(isCollection.Properties.ContainsKey(propertyName))
+					else if(collection.Properties.ContainsKey(propertyName))
 					{
-						bool negation = (bool)isCollection.Properties[propertyName];
+						bool negation = (bool)collection.Properties[propertyName];
 						retValue = !negation;
 						return true;
 					}
@@ -487,14 +487,14 @@ namespace Kernel.Message
 				}
 				else
 				{
-					if(isCollection.ContainsKey(partialPath))
+					if(collection.ContainsKey(partialPath))
 					{
-						retValue = isCollection[partialPath];
+						retValue = collection[partialPath];
 						return true;
 					}
-					else if(isCollection.Properties.ContainsKey(partialPath))
+					else if(collection.Properties.ContainsKey(partialPath))
 					{
-						retValue = isCollection.Properties[partialPath];
+						retValue = collection.Properties[partialPath];
 						return true;
 					}
 				}
@@ -502,20 +502,20 @@ namespace Kernel.Message
 			}
 			else if(objectType == typeof(Table))
 			{
-				Table isTable = (Table)model;
+				Table table = (Table)model;
 			
-				if(isTable.Properties.ContainsKey(partialPath))
+				if(table.Properties.ContainsKey(partialPath))
 				{
-					retValue = isTable.Properties[partialPath];
+					retValue = table.Properties[partialPath];
 					return true;
 				}
                 else if(partialPath.Contains("!"))
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isTable.Properties.ContainsKey(propertyName))
+                    if(table.Properties.ContainsKey(propertyName))
                     {
-                        bool negation = (bool)isTable.Properties[propertyName];
+                        bool negation = (bool)table.Properties[propertyName];
                         retValue = !negation;
                         return true;
                     }
@@ -545,9 +545,9 @@ namespace Kernel.Message
                             string columnQueryRight = queryRightSplit[0];
                             string valueQueryRight = queryRightSplit[1].Replace("{dot}",".");
 
-                            if(isTable.Columns.Contains(columnQueryLeft) && isTable.Columns.Contains(columnQueryRight))
+                            if(table.Columns.Contains(columnQueryLeft) && table.Columns.Contains(columnQueryRight))
                             {
-                                foreach(DataLine dl in isTable)
+                                foreach(DataLine dl in table)
                                 {
                                     if(Convert.ToString(dl[columnQueryLeft]) == valueQueryLeft
                                         && Convert.ToString(dl[columnQueryRight]) == valueQueryRight)
@@ -566,13 +566,13 @@ namespace Kernel.Message
                     else if(indexPath.Contains("="))
                     {
                         //path query
-                        string[] querySlit = indexPath.Split('=');
-                        string column = querySlit[0];
-                        string value = querySlit[1].Replace("{dot}",".");
+                        string[] querySplit = indexPath.Split('=');
+                        string column = querySplit[0];
+                        string value = querySplit[1].Replace("{dot}",".");
 
-                        if(isTable.Columns.Contains(column))
+                        if(table.Columns.Contains(column))
                         {
-                            foreach(DataLine dl in isTable)
+                            foreach(DataLine dl in table)
                             {
                                 if(Convert.ToString(dl[column]) == value)
                                 {
@@ -591,9 +591,9 @@ namespace Kernel.Message
                         int intIndex = 0;
                         if(int.TryParse(indexPath, out intIndex))
                         {
-                            if(intIndex < isTable.Count)
+                            if(intIndex < table.Count)
                             {	
-                                retValue = isTable[intIndex];
+                                retValue = table[intIndex];
                                 return true;
                             }
                         }
@@ -605,7 +605,7 @@ namespace Kernel.Message
 					string command = partialPath.Replace("@", "");
 					if(command == "Count")
 					{
-						retValue = isTable.Count;
+						retValue = table.Count;
 						return true;
 					}
 					else
@@ -613,9 +613,9 @@ namespace Kernel.Message
 						return false;
 					}
 				}
-				else if(isTable.Properties.ContainsKey(partialPath))
+				else if(table.Properties.ContainsKey(partialPath))
 				{
-					retValue = isTable.Properties[partialPath];
+					retValue = table.Properties[partialPath];
 					return true;
 				}
 
@@ -626,20 +626,20 @@ namespace Kernel.Message
 
 			else if(objectType == typeof(DataLine))
 			{
-				DataLine isDataLine = model as DataLine;
+				DataLine dataLine = model as DataLine;
 
-				if(isDataLine.Columns.Contains(partialPath))
+				if(dataLine.Columns.Contains(partialPath))
 				{
-					retValue = isDataLine[partialPath];
+					retValue = dataLine[partialPath];
 					return true;
 				}
                 else if(partialPath.Contains("!"))
                 {
                     //Negation modifier
                     string propertyName = partialPath.Replace("!", "");
-                    if(isDataLine.Columns.Contains(propertyName))
+                    if(dataLine.Columns.Contains(propertyName))
                     {
-                        bool negation = (bool)isDataLine[propertyName];
+                        bool negation = (bool)dataLine[propertyName];
                         retValue = !negation;
                         return true;
                     }
