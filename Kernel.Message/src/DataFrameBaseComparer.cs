@@ -27,8 +27,7 @@ namespace Kernel.Message
 
 		public string[] Compare(FrameBase left, FrameBase right)
 		{
-			FrameBase[] frames = new FrameBase[] { left, right };
-			return Compare(frames);
+			return Compare(new FrameBase[] { left, right });
 		}
 
 		public string[] Compare(FrameBase[] frames)

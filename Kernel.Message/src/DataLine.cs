@@ -39,7 +39,7 @@ namespace Kernel.Message
     /// </summary>
     public DataLine(System.Runtime.Serialization.SerializationInfo info, StreamingContext context)
     {
-      this._dataLine = (object[]) info.GetValue("dataLine", typeof(object[]));;
+      this._dataLine = (object[]) info.GetValue("dataLine", typeof(object[]));
     }
 
     #endregion 
@@ -90,8 +90,7 @@ namespace Kernel.Message
       { 
         // Values are converted to the column type on the way in, so Serialize later finds matching
         // types; a value that cannot be converted throws here.
-        object data = ConvertType(index, value);
-        _dataLine[index] = data; 
+        _dataLine[index] = ConvertType(index, value); 
       }
     }
 
@@ -114,8 +113,7 @@ namespace Kernel.Message
       { 
         // There is no not-found check on this path, unlike the getter.
         int idx = _columns.IndexOf(name);
-        object data = ConvertType(idx, value);
-        _dataLine[idx] = data; 
+        _dataLine[idx] = ConvertType(idx, value); 
       }
     }
 

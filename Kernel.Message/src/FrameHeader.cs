@@ -59,7 +59,7 @@ namespace Kernel.Message
       
       this._version = reader.ReadByte();
 
-      if (_version == (byte)255)
+      if (_version == 255)
         throw new InvalidMessageException("Corrupt header, invalid version.");
       
       // Only the high four bits of the flags are kept; the low four are cleared on read.

@@ -172,7 +172,7 @@ namespace Kernel.Message
 
       this._version = reader.ReadByte();
 
-      if (_version == (byte)255)
+      if (_version == 255)
         throw new InvalidMessageException("Corrupt header, version can never reach 255.");
       
       this._flags = reader.ReadByte();

@@ -133,11 +133,10 @@ namespace Kernel.Message
 			}
 			set 
 			{
-				DataLine dl = value;
-				if (dl.Columns.Count != _columns.Count)
+				if (value.Columns.Count != _columns.Count)
 					throw new ArgumentException("The number of columns in the table is different from the one in the DataLine");
-				dl.SetColumns(_columns);
-				_dataLines[index] = dl;
+				value.SetColumns(_columns);
+				_dataLines[index] = value;
 			}
 		}
 
@@ -303,7 +302,7 @@ namespace Kernel.Message
 			_columns.Serialize(stream);
 			
 			// Write the data rows, 65535 is the max ushort as count
-			if (this._dataLines.Count > 65535) 
+			if (this._dataLines.Count > ushort.MaxValue) 
 				throw new InvalidMessageException("Table serialization error, too many rows, maximum allowed is "
 					+ ushort.MaxValue);
 			
@@ -689,8 +688,7 @@ namespace Kernel.Message
 			int[] columnsIndex = new int[output.Count];
 			for (int i = 0; i < output.Count; i++) 
 			{
-				int index = source.Columns.IndexOf(output[i].Name);
-				columnsIndex[i] = index;				
+				columnsIndex[i] = source.Columns.IndexOf(output[i].Name);
 			}
 			return ConvertFilter(source, columnsIndex, output);
 		}
@@ -750,8 +748,7 @@ namespace Kernel.Message
 
 			for (int i = 0; (i < output.Count) && (i < input.Length); i++) 
 			{
-				int index = source.Columns.IndexOf(input[i]);
-				columnsIndex[i] = index;
+				columnsIndex[i] = source.Columns.IndexOf(input[i]);
 			}
 			return ConvertFilter(source, columnsIndex, output);
 		}
@@ -812,8 +809,7 @@ namespace Kernel.Message
 			int[] columnsIndex = new int[output.Count];
 			for (int i = 0; i < output.Count; i++) 
 			{
-				int index = source.Columns.IndexOf(output[i].Name);
-				columnsIndex[i] = index;				
+				columnsIndex[i] = source.Columns.IndexOf(output[i].Name);
 			}
 			return ConvertFilter(source, columnsIndex, output);
 		}
@@ -850,8 +846,7 @@ namespace Kernel.Message
 
 			for (int i = 0; (i < output.Count) && (i < input.Length); i++) 
 			{
-				int index = source.Columns.IndexOf(input[i]);
-				columnsIndex[i] = index;
+				columnsIndex[i] = source.Columns.IndexOf(input[i]);
 			}
 			return ConvertFilter(source, columnsIndex, output);
 		}

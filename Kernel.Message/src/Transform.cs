@@ -373,7 +373,7 @@ namespace Kernel.Message
 
 				case DataType.Char:
 					// The character's code is scaled, so 'A' with scale 2.0 gives 130.0.
-					newValue = (double)(Convert.ToUInt16(data)) * scale;
+					newValue = Convert.ToUInt16(data) * scale;
 					break;
 
 				case DataType.Decimal:
