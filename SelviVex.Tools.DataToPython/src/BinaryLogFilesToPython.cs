@@ -171,7 +171,7 @@ namespace SelviVex.Tools.DataToPython
                 // Headers
                 StringBuilder strLine = new StringBuilder();
                 strLine.Append("Timestamp" + strSepChar);
-                List<float> convertFunction=dict.MainDivisors;
+                List<float> divisors=dict.MainDivisors;
                 foreach (string col in dict.MainTrendsNames)
                 {
                     strLine.Append(col + strSepChar);
@@ -200,7 +200,7 @@ namespace SelviVex.Tools.DataToPython
                     }
                     for (int j= 0; j < row.Length; j++)
                     {
-                        float divisor = convertFunction[j];
+                        float divisor = divisors[j];
                         if (divisor < 0)
                         { 
                             // Markers are resolved only when the mode column is present;
@@ -208,9 +208,9 @@ namespace SelviVex.Tools.DataToPython
                             if (regulationModeIndex >= 0)
                             {
                                 if (divisor == -1)
-                                    divisor = (float)this.IntModeDivisor(regulationMode);
+                                    divisor = this.IntModeDivisor(regulationMode);
                                 else if (divisor == -2)
-                                    divisor = (float)this.ExtModeDivisor(regulationMode);
+                                    divisor = this.ExtModeDivisor(regulationMode);
                                 else if (divisor == -3)
                                 {
                                     // Marker -3 uses the external-loop divisor unless it is the
@@ -218,7 +218,7 @@ namespace SelviVex.Tools.DataToPython
                                     // e.g. mode 201 gives 10, mode 1 gives 100.
                                     var extmode = this.ExtModeDivisor(regulationMode);
                                     if (extmode == 1)
-                                        divisor = (float)this.IntModeDivisor(regulationMode);
+                                        divisor = this.IntModeDivisor(regulationMode);
                                     else
                                         divisor = extmode;
                                 }
@@ -278,8 +278,7 @@ namespace SelviVex.Tools.DataToPython
         {
             // Slice bounds by integer division: 10 files on 4 workers give [0,2), [2,5), [5,7),
             // [7,10), covering every file once.
-            List<MyData> Dic = ProcessFiles(bw, files, i * files.Length / cpuCount, Math.Min(files.Length,(i+1) * files.Length / cpuCount) , findXarc);
-            return Dic;
+            return ProcessFiles(bw, files, i * files.Length / cpuCount, Math.Min(files.Length,(i+1) * files.Length / cpuCount) , findXarc);
         }
 
         /// <summary>
@@ -288,8 +287,8 @@ namespace SelviVex.Tools.DataToPython
         /// </summary>
         private List<MyData> ProcessFiles(BackgroundWorker bw, string[] files, int startIndex, int endIndex, bool detectXarc)
         {
-            List<MyData> Dic = new List<MyData>();
-            MyData frameDictionary = new MyData();
+            List<MyData> myDataList = new List<MyData>();
+            MyData myData = new MyData();
             for(int i = startIndex; i < endIndex; i++) {
                 if (bw.CancellationPending)
                 {
@@ -312,29 +311,29 @@ namespace SelviVex.Tools.DataToPython
 					// Files without a Version property take the version 0 path.
 					if (!pack.Properties.ContainsKey("Version")) 
                      {
-					     frameDictionary = ProcessVersion0(file, pack);
-					     Dic.Add(frameDictionary);
+					     myData = ProcessVersion0(file, pack);
+					     myDataList.Add(myData);
 				     }
 					#endregion
 					#region V1 Files
 				    else if ((int)pack.Properties["Version"] == 1)
 				    {
-                        frameDictionary = ProcessVersion1(file, pack, detectXarc);
-                        Dic.Add(frameDictionary);
+                        myData = ProcessVersion1(file, pack, detectXarc);
+                        myDataList.Add(myData);
 				    }
 					#endregion
 					#region V2 Files
                     else if ((int)pack.Properties["Version"] == 2)
                     {
-                        frameDictionary = ProcessVersion2(file, pack, detectXarc);
-                        Dic.Add(frameDictionary);
+                        myData = ProcessVersion2(file, pack, detectXarc);
+                        myDataList.Add(myData);
                     }
 					#endregion
 					#region V3 Files
                     else if ((int)pack.Properties["Version"] == 3)
                     {
-                        frameDictionary = ProcessVersion3(file, pack, detectXarc);
-                        Dic.Add(frameDictionary);
+                        myData = ProcessVersion3(file, pack, detectXarc);
+                        myDataList.Add(myData);
                     }
 					#endregion
 					#region Unexpected Version
@@ -344,7 +343,7 @@ namespace SelviVex.Tools.DataToPython
 				 catch (Exception excp) { Console.WriteLine(file + " " + excp.Message + " " + excp.StackTrace); }
                 }
             }
-            return Dic;
+            return myDataList;
         }
 
         /// <summary>
@@ -566,7 +565,7 @@ namespace SelviVex.Tools.DataToPython
                         string varName = varNames.Current;
                         if (varName.Length>0)
                         {
-                            dataLine.Add((float)rawValue);
+                            dataLine.Add(rawValue);
                         }
                     }
                     else
@@ -638,8 +637,7 @@ namespace SelviVex.Tools.DataToPython
             int second = (int)temp;
             temp = (temp - (long)temp) * milliSec;
 
-            DateTime dt = new DateTime(year, month, day, hr, mins, second, (int)temp);
-            return dt;
+            return new DateTime(year, month, day, hr, mins, second, (int)temp);
         }
 
 
